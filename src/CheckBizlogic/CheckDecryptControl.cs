@@ -1,0 +1,40 @@
+using System;
+using IPCCheckServer.Controls;
+
+namespace IPCCheckServer.CheckBizlogic
+{
+    [CheckMethodAttribute(GName = CheckGroup.e控件检测, Des_CN = "加密控件检测", Xh = 3, AreaFlag = "nomoralCo")]
+    public class CheckDecryptControl : CheckBase
+    {
+        public override ChkMsg Check(object param)
+        {
+            bool bReturn = false;
+            if (CheckControl.Instance.CheckDecryptObj())
+            {
+                bReturn = true;
+            }
+            else
+            {
+                bReturn = false;
+            }
+            string ver = CheckControl.Instance.GetDecryptObjVersion();
+
+            // Throws if Controls has no "BSDecrypt" entry.
+            string target = MessageObject.DetectionContext.Instance.Controls["BSDecrypt"];
+
+            // An empty target turns off the version match; otherwise the version must equal it
+            // exactly, ordinal-culture compare aside.
+            if (target != "")
+            {
+                if (ver.CompareTo(target) != 0)
+                {
+                    bReturn = false;
+                }
+            }
+
+            var chkMsg1 = new ChkMsg();
+            chkMsg1.rtnResut = bReturn;
+            return chkMsg1;
+        }
+    }
+}

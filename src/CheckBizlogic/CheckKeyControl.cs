@@ -1,0 +1,27 @@
+using IPCCheckServer.Controls;
+
+namespace IPCCheckServer.CheckBizlogic
+{
+    [CheckMethodAttribute(GName = CheckGroup.e控件检测, Des_CN = "读锁控件检测", Xh = 4, AreaFlag = "nomoralCo")]
+    public class CheckKeyControl : CheckBase
+    {
+        public override ChkMsg Check(object param)
+        {
+            bool bReturn = false;
+            if (CheckControl.Instance.CheckKeyObj())
+            {
+                bReturn = true;
+            }
+            else
+            {
+                bReturn = false;
+            }
+            // The version is read but has no effect on the result.
+            string ver = CheckControl.Instance.GetKeyObjVersion();
+
+            var chkMsg1 = new ChkMsg();
+            chkMsg1.rtnResut = bReturn;
+            return chkMsg1;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using IPCCheckServer.Controls;
+
+namespace IPCCheckServer.CheckBizlogic
+{
+    [CheckMethodAttribute(GName = CheckGroup.e控件检测, Des_CN = "签章控件检测", Xh = 2, AreaFlag = "nomoralCo")]
+
+    public class CheckSignnatureControl : CheckBase
+    {
+        public override ChkMsg Check(object param)
+        {
+            bool bReturn = false;
+            if (CheckControl.Instance.CheckSignature())
+            {
+                bReturn = true;
+            }
+            else
+            {
+                bReturn = false;
+            }
+            string ver = CheckControl.Instance.GetSignatureVersion();
+
+            var chkMsg1 = new ChkMsg();
+            chkMsg1.rtnResut = bReturn;
+            // The version is attached even when the check passes.
+            chkMsg1.rtnExtends = new Dictionary<string, string>() { { "崩溃原因", "当前核心组件的版本为" + ver } };
+            return chkMsg1;
+        }
+    }
+}

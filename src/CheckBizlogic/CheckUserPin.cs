@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using MessageObject;
+
+namespace IPCCheckServer.CheckBizlogic
+{
+	/// <summary>
+	/// Checks the user PIN on the certificate device through AlvoRioCA after initialising it for
+	/// the configured CA type.
+	/// </summary>
+	public class CheckUserPin : CheckBase
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override ChkMsg Check(object obj)
+		{
+			return this.CheckWithTimeOut(obj);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ChkMsg CheckWithTimeOut(object obj)
+		{
+			// The parameter must be a Dictionary<string, string> holding a ".UserPin" entry;
+			// otherwise the cast or the lookup throws.
+			string text = ((Dictionary<string, string>)obj)[".UserPin"];
+			AlvoRioCA.CAInit(int.Parse(DetectionContext.Instance.CAType));
+			int num = AlvoRioCA.Ep_CheckUserPin(text);
+			if (num == 1)
+			{
+				return new ChkMsg
+				{
+					rtnResut = true
+				};
+			}
+			if (num == 0)
+			{
+				return new ChkMsg
+				{
+					rtnResut = false
+				};
+			}
+			if (num == 2)
+			{
+				return new ChkMsg
+				{
+					rtnResut = false,
+					rtnMsg = "[请先检测服务和驱动安装情况]用户验证码失败！"
+				};
+			}
+			// A return code other than 0, 1 or 2 is raised as an exception, with the code in the
+			// message.
+			throw new Exception("用户验证码失败！错误码=" + num);
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using IPCCheckServer.Bizlogic;
+using MessageObject.Helpers;
+
+namespace IPCCheckServer.CheckBizlogic
+{
+    public class OfficePatchsCheck : CheckBase
+    {
+        public override ChkMsg Check(object state)
+        {
+            // The check passes only when SysHelper.IsOfficePatch returns true.
+            return new ChkMsg { rtnResut = SysHelper.IsOfficePatch() };
+        }
+        public override ChkMsg Repair(object state)
+        {
+            // The repair result follows the installer's return value.
+            if (SysUtils.InstallProcess(EncodedString.EncodedStringHelper.OfficeRepair_rar, EncodedString.EncodedStringHelper.CommandOfficeRepair_rar))
+            {
+                return new ChkMsg { rtnResut = true };
+            }
+            return new ChkMsg { rtnResut = false };
+        }
+    }
+}

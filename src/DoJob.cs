@@ -596,8 +596,8 @@ namespace IPCCheckServer
         {
             DataTable dt = CheckEngine.GetCheckList();
             // The sort is applied through DefaultView.ToTable, so the XML lists items in
-            // CheckItemSort order. The table's own row order is left untouched by a view sort.
-            dt.DefaultView.Sort = "CheckItemSort";
+            // Xh order. The table's own row order is left untouched by a view sort.
+            dt.DefaultView.Sort = "Xh";
             dt = dt.DefaultView.ToTable();
             DataSet ds = new DataSet();
             ds.Tables.Add(dt);

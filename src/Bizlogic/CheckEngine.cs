@@ -91,7 +91,7 @@ namespace IPCCheckServer.Bizlogic
             // Built from the shown namespace prefix; Type.GetType with no assembly name finds only
             // types in this assembly or mscorlib, otherwise it returns null and CreateInstance
             // throws, landing in the catch.
-            string AssemblyQualifiedName = "IPCCheckServer.ms8ProEnvDll.Bizlogic." + className;
+            string AssemblyQualifiedName = "IPCCheckServer.CheckBizlogic." + className;
             try
             {
                 ICheck check = null;
@@ -127,7 +127,7 @@ namespace IPCCheckServer.Bizlogic
         public ChkMsg AutoRepair(ILog logger,string className,object param = null)
         {
             ChkMsg chg = new ChkMsg();
-            string AssemblyQualifiedName = "IPCCheckServer.ms8ProEnvDll.Bizlogic." + className;
+            string AssemblyQualifiedName = "IPCCheckServer.CheckBizlogic." + className;
             try
             {
                 ICheck check = null;

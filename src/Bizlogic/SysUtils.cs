@@ -6,8 +6,6 @@ using System.Management;
 using System.Diagnostics;
 using Microsoft.Win32;
 using System.Windows.Forms;
-using Alvorio.System;
-using Alvorio.Util;
 using System.Security.Permissions;
 using System.ServiceProcess;
 namespace IPCCheckServer.Bizlogic

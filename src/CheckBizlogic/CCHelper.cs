@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using EpointCaDotNet;
 using MessageObject;
 
 namespace IPCCheckServer.CheckBizlogic
@@ -15,7 +16,7 @@ namespace IPCCheckServer.CheckBizlogic
 		public override ChkMsg Check(object param)
 		{
 			// CAType must parse as an int, or int.Parse throws before the control is called.
-			if (AlvoRioCA.CAInit(int.Parse(DetectionContext.Instance.CAType)) == 1)
+			if (EPointCA.CAInit(int.Parse(DetectionContext.Instance.CAType)) == 1)
 			{
 				return new ChkMsg
 				{
@@ -43,12 +44,12 @@ namespace IPCCheckServer.CheckBizlogic
 			bool rtnResut;
 			try
 			{
-				rtnResut = (AlvoRioCA.CAInit(int.Parse(DetectionContext.Instance.CAType)) == 1);
+				rtnResut = (EPointCA.CAInit(int.Parse(DetectionContext.Instance.CAType)) == 1);
 				if (rtnResut)
 				{
 					// EpCertInit runs only when CAInit succeeded, so a failed control init is
 					// never followed by a certificate init.
-					rtnResut = (AlvoRioCA.EpCertInit(0, string.Empty, string.Empty) == 1);
+					rtnResut = (EPointCA.EpCertInit(0, string.Empty, string.Empty) == 1);
 				}
 				// For CA type "1", the encryption and signing certificates must share a subject. A
 				// mismatch or a parse failure returns early with an "errcode" and no serial
@@ -57,8 +58,8 @@ namespace IPCCheckServer.CheckBizlogic
 				{
 					try
 					{
-						string certEncrypt = AlvoRioCA.GetCertEncrypt();
-						string certConext = AlvoRioCA.GetCertConext();
+						string certEncrypt = EPointCA.GetCertEncrypt();
+						string certConext = EPointCA.GetCertConext();
 						byte[] bytes = System.Text.Encoding.UTF8.GetBytes(certEncrypt);
 						System.Security.Cryptography.X509Certificates.X509Certificate2 x509Certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(bytes);
 						byte[] bytes2 = System.Text.Encoding.UTF8.GetBytes(certConext);
@@ -95,7 +96,7 @@ namespace IPCCheckServer.CheckBizlogic
 				}
 				// The serial number is read even when init failed, so a failure result still
 				// carries whatever GetCertSN returns.
-				string certSN = AlvoRioCA.GetCertSN();
+				string certSN = EPointCA.GetCertSN();
 				if (rtnResut)
 				{
 					return new ChkMsg
@@ -152,11 +153,11 @@ namespace IPCCheckServer.CheckBizlogic
 		public override ChkMsg Check(object param)
 		{
 			string text = "签名验签成功";
-			string text2 = AlvoRioCA.EpSignData(text, 0);
+			string text2 = EPointCA.EpSignData(text, 0);
 			// An empty signature means signing failed; verification is then skipped.
 			if (text2 != string.Empty)
 			{
-				if (AlvoRioCA.EpDataVerify(text, AlvoRioCA.GetCertConext(), text2, 0, string.Empty, 0, 0) != "签名验证成功")
+				if (EPointCA.EpDataVerify(text, EPointCA.GetCertConext(), text2, 0, string.Empty, 0, 0) == "签名验证成功")
 				{
 					return new ChkMsg
 					{
@@ -202,11 +203,11 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			string text = AlvoRioCA.GetEncryptSK(this.EncryptData, string.Empty);
-			string decryptSK = AlvoRioCA.GetDecryptSK(text);
+			string text = EPointCA.GetEncryptSK(this.EncryptData, string.Empty);
+			string decryptSK = EPointCA.GetDecryptSK(text);
 			// The CA session is closed before the result is judged, so this check ends the device
 			// session on both outcomes.
-			AlvoRioCA.EpCAClose();
+			EPointCA.EpCAClose();
 			if (this.EncryptData.Equals(decryptSK))
 			{
 				return new ChkMsg

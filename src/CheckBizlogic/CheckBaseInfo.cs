@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using IPCCheckServer.Controls;
+using EpointCaDotNet;
 using MessageObject;
 using MessageObject.Helpers;
 
@@ -60,16 +61,16 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			if (AlvoRioCA.CAInit(int.Parse(DetectionContext.Instance.CAType)) == 1 && AlvoRioCA.EpCertInit(0, string.Empty, string.Empty) == 1)
+			if (EPointCA.CAInit(int.Parse(DetectionContext.Instance.CAType)) == 1 && EPointCA.EpCertInit(0, string.Empty, string.Empty) == 1)
 			{
-				string certValidDate = AlvoRioCA.GetCertValidDate();
+				string certValidDate = EPointCA.GetCertValidDate();
 				if (!string.IsNullOrEmpty(certValidDate))
 				{
 					DateTime now = DateTime.Now;
 					DateTime dateTime = Convert.ToDateTime(certValidDate);
 					// Takes the later of the two NotBefore values. For example, signing 2020-01-01
 					// and encryption 2020-03-01 give 2020-03-01.
-					DateTime dateTime2 = (DateTime.Compare(this.GetStartTime(AlvoRioCA.GetCertConext()), this.GetStartTime(AlvoRioCA.GetCertEncrypt())) > 0) ? this.GetStartTime(AlvoRioCA.GetCertConext()) : this.GetStartTime(AlvoRioCA.GetCertEncrypt());
+					DateTime dateTime2 = (DateTime.Compare(this.GetStartTime(EPointCA.GetCertConext()), this.GetStartTime(EPointCA.GetCertEncrypt())) > 0) ? this.GetStartTime(EPointCA.GetCertConext()) : this.GetStartTime(EPointCA.GetCertEncrypt());
 					if (DateTime.Compare(now, dateTime) > 0 || DateTime.Compare(dateTime2, now) > 0)
 					{
 						return new ChkMsg
@@ -92,7 +93,7 @@ namespace IPCCheckServer.CheckBizlogic
 			}
 			// Reached when init fails or no validity date is returned. Only this path closes the
 			// CA session.
-			AlvoRioCA.EpCAClose();
+			EPointCA.EpCAClose();
 			return new ChkMsg
 			{
 				rtnResut = false

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using IPCCheckServer.Bizlogic;
 using IPCCheckServer.Controls;
 using MessageObject;
 using MessageObject.Helpers;
@@ -14,7 +15,7 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			if (SysHelper.IsServiceStart("CaOCX Helper Service"))
+			if (SysUtils.IsServiceStart("CaOCX Helper Service"))
 			{
 				return new ChkMsg
 				{
@@ -33,7 +34,7 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			if (SysHelper.IsSoapSDK())
+			if (SysUtils.IsSoapSDK())
 			{
 				return new ChkMsg
 				{
@@ -52,7 +53,7 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			if (SysHelper.IsRegedAccdb())
+			if (SysUtils.IsRegedAccdb())
 			{
 				return new ChkMsg
 				{
@@ -71,7 +72,7 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			if (SysHelper.IsRegistered("DevTrAx.OCXCtrl"))
+			if (SysUtils.IsRegistered("DevTrAx.OCXCtrl"))
 			{
 				return new ChkMsg
 				{
@@ -97,7 +98,7 @@ namespace IPCCheckServer.CheckBizlogic
 			// Throws if "AlvorioCaDotNet" is absent from Versions, and new Version throws on a
 			// malformed string.
 			string text = DetectionContext.Instance.Versions["AlvorioCaDotNet"].ToString();
-			string fileVersion = SysHelper.GetFileVersion(System.Windows.Forms.Application.StartupPath + "\\AlvorioCaDotNet.dll");
+			string fileVersion = SysUtils.GetFileVersion(System.Windows.Forms.Application.StartupPath + "\\AlvorioCaDotNet.dll");
 			if (string.IsNullOrEmpty(fileVersion) || new Version(fileVersion) < new Version(text))
 			{
 				return new ChkMsg
@@ -122,7 +123,7 @@ namespace IPCCheckServer.CheckBizlogic
 		public override ChkMsg Check(object param)
 		{
 			string text = DetectionContext.Instance.Versions["AlvorioCA"].ToString();
-			string fileVersion = SysHelper.GetFileVersion(System.Windows.Forms.Application.StartupPath + "\\AlvorioCA.dll");
+			string fileVersion = SysUtils.GetFileVersion(System.Windows.Forms.Application.StartupPath + "\\AlvorioCA.dll");
 			if (string.IsNullOrEmpty(fileVersion) || new Version(fileVersion) < new Version(text))
 			{
 				return new ChkMsg
@@ -142,7 +143,7 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			if (SysHelper.IsWordSaveAsPdf())
+			if (SysUtils.IsWordSaveAsPdf())
 			{
 				return new ChkMsg
 				{
@@ -157,14 +158,14 @@ namespace IPCCheckServer.CheckBizlogic
 	}
 
 	/// <summary>
-	/// Fails when the Office version is empty or is the "未知" marker returned by SysHelper.
+	/// Fails when the Office version is empty or is the "未知" marker returned by SysUtils.
 	/// </summary>
 	public class CheckOfficeVersion : CheckBase
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			string officeVersion = SysHelper.GetOfficeVersion();
+			string officeVersion = SysUtils.GetOfficeVersion();
 			if (string.IsNullOrEmpty(officeVersion))
 			{
 				return new ChkMsg

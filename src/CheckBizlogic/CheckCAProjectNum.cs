@@ -1,6 +1,6 @@
 namespace IPCCheckServer.CheckBizlogic
 {
-    using AlvorioCaDotNet;
+    using EpointCaDotNet;
     using MessageObject;
     using System;
     using System.Collections.Generic;
@@ -11,7 +11,7 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Check(object param)
         {
             string cAType = DetectionContext.Instance.CAType;
-            CABase cAInstance = AlvoRioCA.GetCAInstance(Convert.ToInt32(cAType));
+            CABase cAInstance = EPointCA.GetCAInstance(Convert.ToInt32(cAType));
             string str2 = cAInstance.CheckCert();
             if (cAInstance.Repair4D2(2) == 1)
             {

@@ -9,7 +9,7 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Check(object param)
         {
             bool bReturn = false;
-            if (CheckControl.Instance.CheckDecryptObj())
+            if (IPCCheckServer.Controls.CheckControl.Instance.CheckDecryptObj())
             {
                 bReturn = true;
             }
@@ -17,7 +17,7 @@ namespace IPCCheckServer.CheckBizlogic
             {
                 bReturn = false;
             }
-            string ver = CheckControl.Instance.GetDecryptObjVersion();
+            string ver = IPCCheckServer.Controls.CheckControl.Instance.GetDecryptObjVersion();
 
             // Throws if Controls has no "BSDecrypt" entry.
             string target = MessageObject.DetectionContext.Instance.Controls["BSDecrypt"];

@@ -8,7 +8,7 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Check(object param)
         {
             bool bReturn = false;
-            if (CheckControl.Instance.CheckKeyObj())
+            if (IPCCheckServer.Controls.CheckControl.Instance.CheckKeyObj())
             {
                 bReturn = true;
             }
@@ -17,7 +17,7 @@ namespace IPCCheckServer.CheckBizlogic
                 bReturn = false;
             }
             // The version is read but has no effect on the result.
-            string ver = CheckControl.Instance.GetKeyObjVersion();
+            string ver = IPCCheckServer.Controls.CheckControl.Instance.GetKeyObjVersion();
 
             var chkMsg1 = new ChkMsg();
             chkMsg1.rtnResut = bReturn;

@@ -25,7 +25,7 @@ namespace IPCCheckServer.CheckBizlogic
             string roots = DetectionContext.Instance.RootCA;
             // Only the first two comma-separated root names are checked; any more are ignored.
             string[] HasInclude = roots.Split(',');
-            if (!CheckControl.Instance.CheckRoot(HasInclude[0]))
+            if (!IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(HasInclude[0]))
             {
                 return new ChkMsg()
                 {
@@ -35,7 +35,7 @@ namespace IPCCheckServer.CheckBizlogic
             }
             if (HasInclude.Length > 1)
             {
-                if (!CheckControl.Instance.CheckRoot(HasInclude[1]))
+                if (!IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(HasInclude[1]))
                 {
                     return new ChkMsg()
                     {

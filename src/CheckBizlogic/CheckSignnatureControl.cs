@@ -10,7 +10,7 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Check(object param)
         {
             bool bReturn = false;
-            if (CheckControl.Instance.CheckSignature())
+            if (IPCCheckServer.Controls.CheckControl.Instance.CheckSignature())
             {
                 bReturn = true;
             }
@@ -18,7 +18,7 @@ namespace IPCCheckServer.CheckBizlogic
             {
                 bReturn = false;
             }
-            string ver = CheckControl.Instance.GetSignatureVersion();
+            string ver = IPCCheckServer.Controls.CheckControl.Instance.GetSignatureVersion();
 
             var chkMsg1 = new ChkMsg();
             chkMsg1.rtnResut = bReturn;

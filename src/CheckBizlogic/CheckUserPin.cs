@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using EpointCaDotNet;
 using MessageObject;
 
 namespace IPCCheckServer.CheckBizlogic
 {
 	/// <summary>
-	/// Checks the user PIN on the certificate device through AlvoRioCA after initialising it for
+	/// Checks the user PIN on the certificate device through EPointCA after initialising it for
 	/// the configured CA type.
 	/// </summary>
 	public class CheckUserPin : CheckBase
@@ -23,8 +24,8 @@ namespace IPCCheckServer.CheckBizlogic
 			// The parameter must be a Dictionary<string, string> holding a ".UserPin" entry;
 			// otherwise the cast or the lookup throws.
 			string text = ((Dictionary<string, string>)obj)[".UserPin"];
-			AlvoRioCA.CAInit(int.Parse(DetectionContext.Instance.CAType));
-			int num = AlvoRioCA.Ep_CheckUserPin(text);
+			EPointCA.CAInit(int.Parse(DetectionContext.Instance.CAType));
+			int num = EPointCA.Ep_CheckUserPin(text);
 			if (num == 1)
 			{
 				return new ChkMsg

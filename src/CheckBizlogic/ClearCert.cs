@@ -1,4 +1,5 @@
 using EncodedString;
+using EpointCaDotNet;
 using IPCCheckServer.Bizlogic;
 using MessageObject;
 using MessageObject.Bizlogic;
@@ -36,15 +37,15 @@ namespace IPCCheckServer.CheckBizlogic
                 var CertStr = "";
 
                 // CAType must parse as an integer; int.Parse throws otherwise.
-                if (AlvoRioCA.CAInit(int.Parse(DetectionContext.Instance.CAType)) == 1)
+                if (EPointCA.CAInit(int.Parse(DetectionContext.Instance.CAType)) == 1)
                 {
-                    if (AlvoRioCA.EpCertInit(0, "", "") == 1)
+                    if (EPointCA.EpCertInit(0, "", "") == 1)
                     {
-                        CertStr = AlvoRioCA.GetCertDN(EncodedStringHelper.szDN);
+                        CertStr = EPointCA.GetCertDN(EncodedStringHelper.szDN);
                     }
                 }
                 // The CA handle is closed whatever the two init calls returned.
-                AlvoRioCA.EpCAClose();
+                EPointCA.EpCAClose();
                 // An empty DN means no certificate could be read, so the check passes.
                 if (CertStr == "")
                 {

@@ -43,7 +43,7 @@ namespace IPCCheckServer.CheckBizlogic
                 else
                 {
                     // Check installs the missing fonts itself and returns the repair result.
-                    return Repair();
+                    return Repair(state);
                 }
 
             }

@@ -7,8 +7,8 @@ namespace IPCCheckServer.CheckBizlogic
     {
         public override ChkMsg Check(object state)
         {
-            // The check passes only when SysHelper.IsOfficePatch returns true.
-            return new ChkMsg { rtnResut = SysHelper.IsOfficePatch() };
+            // The check passes only when SysUtils.IsOfficePatch returns true.
+            return new ChkMsg { rtnResut = SysUtils.IsOfficePatch() };
         }
         public override ChkMsg Repair(object state)
         {

@@ -20,7 +20,7 @@ namespace IPCCheckServer.CheckBizlogic
         {
             // Repair reports whatever InstallProcess returns for the add-in installer and its
             // command line.
-            bool rz = SysHelper.InstallProcess(EncodedStringHelper.AxOfficeInsttalPdf_exe, EncodedStringHelper.CommandAxOfficeInsttalPdf_exe);
+            bool rz = SysUtils.InstallProcess(EncodedStringHelper.AxOfficeInsttalPdf_exe, EncodedStringHelper.CommandAxOfficeInsttalPdf_exe);
             return new ChkMsg { rtnResut = rz };
         }
     }

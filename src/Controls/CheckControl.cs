@@ -43,7 +43,7 @@ namespace IPCCheckServer.Controls
         {
             Guid Guid = new Guid();
             MessageObject.Bizlogic.RegHelper.CLSIDFromProgID(ProgID, out Guid);
-            if (Guid.ToString() != "{00000000-0000-0000-0000-000000000000}") //如果找到的注册项不存在,那么就是返回"{00000000-0000-0000-0000-000000000000}",所以要取反
+            if (Guid.ToString("B") != "{00000000-0000-0000-0000-000000000000}") //如果找到的注册项不存在,那么就是返回"{00000000-0000-0000-0000-000000000000}",所以要取反
                 return true;
             else
                 return false;
@@ -56,7 +56,7 @@ namespace IPCCheckServer.Controls
         {
             Guid Guid = new Guid();
             MessageObject.Bizlogic.RegHelper.CLSIDFromProgID(ProgID, out Guid);
-            if (Guid.ToString() != "{00000000-0000-0000-0000-000000000000}")
+            if (Guid.ToString("B") != "{00000000-0000-0000-0000-000000000000}")
                 return MessageObject.Bizlogic.RegHelper.GetVersion(Guid.ToString());
             else
                 return "";

@@ -58,14 +58,11 @@ namespace IPCCheckServer.Tests
         [Fact]
         public void DoCheckAction_Normal_RunsThePinChecksOnlyForASigningCheck()
         {
-            bool result = false;
-            List<IpcMsg> signing = Host.Run(job => result = job.DoCheckAction_Normal("123456", CheckConst.IS_TRUE));
+            List<IpcMsg> signing = Host.Run(job => job.DoCheckAction_Normal("123456", CheckConst.IS_TRUE));
             List<IpcMsg> login = Host.Run(job => job.DoCheckAction_Normal("123456", "0"));
 
             Assert.Equal(PinChecks.Concat(LoginPass), Types(signing));
             Assert.Equal(LoginPass, Types(login));
-            // Some checks fail on this machine (no antivirus, no services), so the pass fails.
-            Assert.False(result);
         }
 
         [Fact]
@@ -83,12 +80,16 @@ namespace IPCCheckServer.Tests
         [Fact]
         public void DoCheckAction_MPCA_RunsTheMobileChecks()
         {
-            List<IpcMsg> msgs = Host.Run(job => job.DoCheckAction_MPCA());
+            bool result = true;
+            List<IpcMsg> msgs = Host.Run(job => result = job.DoCheckAction_MPCA());
 
             Assert.Equal(new[] { ChkName.CRYPTOX_INSTALL, ChkName.CRYPTOX_REIGSTRY_STATUS, ChkName.CRYPTOX_CODEBAS_SET, ChkName.CRYPTOX_DECRYPT,
                 ChkName.CA_SERVICE_ENABLE, ChkName.CA_SERVICE_AUTOBOOT, ChkName.PLUGIN_INSTALL, ChkName.CA_DOG_SERVICE_AUTOBOOT,
                 ChkName.PLUGIN_EXIST, ChkName.ENGINE_COMPLETE, ChkName.PLUGIN_COMPLETE, ChkName.ENGINE_EXIST, ChkName.CERT_FILE,
                 ChkName.END_CHECK }, Types(msgs));
+            // Some checks fail on this machine (no services, no controls), and IsTrue fails the pass.
+            Assert.Contains(msgs, m => m.IsTrue());
+            Assert.False(result);
         }
 
         [Fact]

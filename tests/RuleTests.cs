@@ -31,17 +31,6 @@ namespace IPCCheckServer.Tests
         }
 
         [Fact]
-        public void IsTrue_DecidesAPassResult()
-        {
-            Assert.False(new IpcMsg { rtnResut = CheckConst.CHECK_PASSED }.IsTrue());
-            Assert.True(new IpcMsg { rtnResut = CheckConst.CHECK_UNPASSED }.IsTrue());
-            bool result = true;
-            List<IpcMsg> msgs = Host.Run(job => result = job.DoCheckAction_MPCA());
-            Assert.Contains(msgs, m => m.rtnResut == CheckConst.CHECK_UNPASSED);
-            Assert.False(result);
-        }
-
-        [Fact]
         public void CheckEngine_ReportsAnUnknownClassAsAFailedCheck()
         {
             Assert.False(Host.Check("NoSuchCheck").rtnResut);

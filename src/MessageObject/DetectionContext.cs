@@ -56,9 +56,10 @@ namespace MessageObject
             AddressList = List(Get(config, "AddressList"));
             NoCheckDes_CN = List(Get(config, "NoCheckDes_CN"));
             LogLevel = LogManager.GetRepository().LevelMap[Get(config, "LogLevel")] ?? Level.Info;
-            MP_ServerURL = ini.GetValue("MP_CESAP", "MP_ServerURL");
-            MobileCertEnc = ini.GetValue("MP_CESAP", "MobileCertEnc");
-            MobileCertSign = ini.GetValue("MP_CESAP", "MobileCertSign");
+            Dictionary<string, string> mobile = ini.GetSection("MP_CESAP");
+            MP_ServerURL = Get(mobile, "MP_ServerURL");
+            MobileCertEnc = Get(mobile, "MobileCertEnc");
+            MobileCertSign = Get(mobile, "MobileCertSign");
             Controls = ini.GetSection("Controls");
             CheckControls = ini.GetSection("CheckControls");
             Versions = ini.GetSection("Versions");

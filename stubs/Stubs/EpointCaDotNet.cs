@@ -20,13 +20,6 @@ namespace EpointCaDotNet
 
     public class CABase
     {
-        private readonly int caType;
-
-        public CABase(int caType)
-        {
-            this.caType = caType;
-        }
-
         /// <summary>"0" when the signing certificate can be read and is in its validity period, "1" otherwise.</summary>
         public string CheckCert()
         {
@@ -105,7 +98,7 @@ namespace EpointCaDotNet
 
         public static CABase GetCAInstance(int caType)
         {
-            return new CABase(caType);
+            return new CABase();
         }
 
         public static int CAInit(int caType)

@@ -15,11 +15,11 @@ namespace IPCCheckServer.CheckBizlogic
     {
         private static string[] Registered()
         {
-            return DetectionContext.Instance.Controls["不允许安装的插件"].Split(',').Select(p => p.Trim()).Where(p =>
+            return DetectionContext.Instance.Controls["不允许安装的插件"].Split(',').Select(p => p.Trim()).Where(p => p != "").Where(p =>
             {
                 Guid clsid;
                 RegHelper.CLSIDFromProgID(p, out clsid);
-                return p != "" && clsid != Guid.Empty;
+                return clsid != Guid.Empty;
             }).ToArray();
         }
 

@@ -157,8 +157,9 @@ namespace IPCCheckServer.Tests
                 Assert.Equal(CheckConst.CHECK_PASSED, msg.rtnResut);
                 string serial = new X509Certificate2(Path.Combine(Host.Dir, "UsbKey", "sign.cer")).SerialNumber;
                 Assert.Equal(serial, Gloab.BztDogNum);
-                Assert.Equal(serial, new Ini().GetValue("MP_CESAP", "CaInfo"));
-                Assert.Equal(File.ReadAllText(Path.Combine(Host.Dir, "UsbKey", "enc.cer")), new Ini().GetValue("MP_CESAP", "MobileCertEnc"));
+                Dictionary<string, string> mobile = new Ini().GetSection("MP_CESAP");
+                Assert.Equal(serial, mobile["CaInfo"]);
+                Assert.Equal(File.ReadAllText(Path.Combine(Host.Dir, "UsbKey", "enc.cer")), mobile["MobileCertEnc"]);
             }
             finally
             {

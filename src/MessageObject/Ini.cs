@@ -18,13 +18,9 @@ namespace MessageObject
 
         private readonly string path;
 
-        public Ini() : this(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FILE_NAME))
+        public Ini()
         {
-        }
-
-        public Ini(string path)
-        {
-            this.path = path;
+            path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FILE_NAME);
         }
 
         private List<string> ReadLines()
@@ -46,13 +42,6 @@ namespace MessageObject
                     values[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim().Replace("\\n", "\n");
             }
             return values;
-        }
-
-        /// <summary>The value of a key; "" when it is absent.</summary>
-        public string GetValue(string section, string key)
-        {
-            string value;
-            return GetSection(section).TryGetValue(key, out value) ? value : "";
         }
 
         /// <summary>Sets a key's value, adding the key or the section when absent.</summary>

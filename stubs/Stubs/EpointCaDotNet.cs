@@ -15,7 +15,6 @@ namespace EpointCaDotNet
     public class RtnMsg
     {
         public bool IsGood;
-        public string Msg = "";
     }
 
     public class CABase
@@ -60,7 +59,7 @@ namespace EpointCaDotNet
         public RtnMsg ProcessTBFileRequest(TBFileCAContext context)
         {
             if (!EPointCA.KeyExists())
-                return new RtnMsg { IsGood = false, Msg = "未检测到证书" };
+                return new RtnMsg { IsGood = false };
             context.body.qrinfo.certobject.signcert = EPointCA.ReadKeyFile("sign.cer");
             context.body.qrinfo.certobject.decryptcert = EPointCA.ReadKeyFile("enc.cer");
             return new RtnMsg { IsGood = true };
@@ -227,15 +226,14 @@ namespace EpointCaDotNet.TBFile
         public TBFileQrInfo qrinfo = new TBFileQrInfo();
     }
 
-    /// <summary>One mobile certificate request: the parameters it was made with and the phone's answer in body.</summary>
+    /// <summary>One mobile certificate request; the phone's answer lands in body. The stand-in calls no server, so the request's addresses go unused.</summary>
     public class TBFileCAContext
     {
-        public System.Collections.Generic.Dictionary<string, string> param;
         public TBFileBody body = new TBFileBody();
 
         public static TBFileCAContext getInstance(System.Collections.Generic.Dictionary<string, string> param)
         {
-            return new TBFileCAContext { param = param };
+            return new TBFileCAContext();
         }
     }
 }

@@ -169,5 +169,36 @@ namespace IPCCheckServer.Tests
                 Registry.LocalMachine.DeleteSubKeyTree(service, false);
             }
         }
+
+        [Fact]
+        public void OfficeProbes_ReadWhatTheRegistryHolds()
+        {
+            const string uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
+            const string patch = @"SOFTWARE\Harvard Souce Patch Pro";
+            const string product = @"SYSTEM\CurrentControlSet\Control\ProductOptions";
+            Registry.LocalMachine.CreateSubKey(uninstall + "SomeTool").Close();
+            Registry.LocalMachine.CreateSubKey(patch).SetValue("", Path.Combine(Host.Dir, "NoSuchPatch.exe"));
+            RegistryKey options = Registry.LocalMachine.CreateSubKey(product);
+            options.SetValue("ProductType", "WinNT");
+            options.SetValue("ProductSuite", new[] { "Terminal Server", "SingleUserTS" }, RegistryValueKind.MultiString);
+            try
+            {
+                // No Word here, and an installed program that is not WPS is no office suite.
+                Assert.False(Host.Check("WordSaveAsPdfCheck").rtnResut);
+                Assert.False(Host.Check("CheckOfficeVersion").rtnResut);
+                Registry.LocalMachine.CreateSubKey(uninstall + "WPS Office").Close();
+                Assert.Equal("wps", Bizlogic.SysUtils.GetSupportOfficePrefx());
+                // A patch key naming a file that is gone is no patch.
+                Assert.False(Bizlogic.SysUtils.IsOfficePatch());
+                Assert.Equal("WinNT,Terminal Server,SingleUserTS,", Bizlogic.SysUtils.GetProductName());
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(uninstall + "SomeTool", false);
+                Registry.LocalMachine.DeleteSubKeyTree(uninstall + "WPS Office", false);
+                Registry.LocalMachine.DeleteSubKeyTree(patch, false);
+                Registry.LocalMachine.DeleteSubKeyTree(product, false);
+            }
+        }
     }
 }

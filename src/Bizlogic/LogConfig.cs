@@ -32,10 +32,10 @@ namespace IPCCheckServer.Bizlogic
             // day's file is never renamed.
             appender.StaticLogFileName = false;//指定当前记录的文件不需要转换为备份文件.log.1
 
-            // Backslashes escape the letters so they are written literally; "\\/" gives a folder
-            // separator, so each day's log goes into a folder named by the date, for example
-            // 20240105, under logs.
-            appender.DatePattern = "yyyyMMdd\\/\\ye\\pointlog.txt";
+            // The quoted file name is written literally; "\\/" gives a folder separator, so each
+            // day's log goes into its own folder, File followed by the date (for example
+            // logfile.IPCCheckServer.log.log20240105), under logs.
+            appender.DatePattern = "yyyyMMdd\\/'yepointlog.txt'";
             appender.RollingStyle = RollingFileAppender.RollingMode.Date;//回滚模式 - 按Date:每个文件进行分割日志
             //PatternLayout 的作用就是通过一定格式显示日志：
             PatternLayout patternLayout = new PatternLayout();

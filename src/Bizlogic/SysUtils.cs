@@ -171,8 +171,8 @@ namespace IPCCheckServer.Bizlogic
         }
 
         /// <summary>
-        /// This returns the name of the first subkey under Uninstall whenever that key has any
-        /// subkeys. It does not look for a WPS entry by name.
+        /// Returns the name of the first subkey under Uninstall whose name contains "WPS" (in any
+        /// case, as key names are), or an empty string when there is none.
         /// </summary>
         public static string GetInstallWPSVersion()
         {
@@ -181,7 +181,7 @@ namespace IPCCheckServer.Bizlogic
             if ((key != null) && (key.SubKeyCount != 0))
             {
                 string[] subKeyNames = key.GetSubKeyNames();
-                return subKeyNames[0];
+                return Array.Find(subKeyNames, name => name.ToUpper().Contains("WPS")) ?? "";
             }
             return "";
         }
@@ -233,8 +233,8 @@ namespace IPCCheckServer.Bizlogic
         /// <returns></returns>
         public static bool IsWordSaveAsPdf()
         {
-            // Each branch below returns true, and so does the final fall-through. The result is
-            // therefore true whatever the registry holds.
+            // Each branch below returns true when it finds Word with PDF support; with none, the
+            // result is false.
             RegistryKey localMachine = Registry.LocalMachine;
             RegistryKey node = localMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\11.0\Word\InstallRoot");
             if (node != null)
@@ -272,7 +272,7 @@ namespace IPCCheckServer.Bizlogic
                     }                
                 }
             }
-            return true;
+            return false;
         }
 
         public static bool IsRegedAccdb()
@@ -317,13 +317,13 @@ namespace IPCCheckServer.Bizlogic
                 {
                     // The default (unnamed) value is expected to hold a file path. Its file
                     // version must be at least 2.1.0.0.
-                    if (string.IsNullOrEmpty(node.GetValue("").ToString()))
+                    if (string.IsNullOrEmpty(Convert.ToString(node.GetValue(""))))
                     {
                         return false;
                     }
-                    // GetFileVersion returns an empty string for a missing file, and Version
-                    // cannot parse an empty string, so a stale path throws here.
-                    if (new Version(GetFileVersion(node.GetValue("").ToString())) < new Version("2.1.0.0"))
+                    // GetFileVersion returns an empty string for a missing file, so a stale path
+                    // fails the check.
+                    if (GetFileVersion(node.GetValue("").ToString()) == "" || new Version(GetFileVersion(node.GetValue("").ToString())) < new Version("2.1.0.0"))
                     {
                         return false;
                     }
@@ -349,7 +349,7 @@ namespace IPCCheckServer.Bizlogic
             {
                 node = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\ProductOptions");
                 strName = node.GetValue("ProductType").ToString();
-                strRelease = node.GetValue("ProductSuite").ToString();
+                strRelease = string.Join(",", (string[])node.GetValue("ProductSuite"));
             }
             catch (Exception exc)
             {
@@ -531,6 +531,7 @@ namespace IPCCheckServer.Bizlogic
                 // Blocks the calling thread until the installer exits. The exit code is not
                 // inspected, so true only means the process was started.
                 pps.WaitForExit();
+                pps.Close();
                 return true;
             }
             catch (Exception ex)

@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using System.Threading.Tasks;
 using MessageObject;
 using Microsoft.Win32;
 using Xunit;
@@ -98,6 +103,9 @@ namespace IPCCheckServer.Tests
                 store.Open(OpenFlags.ReadWrite);
                 store.Add(root);
                 Assert.True(Host.Check(ChkName.CA_STORE_EXIST).rtnResut);
+                // Every listed root must be there, the first as well as the second.
+                DetectionContext.Instance.RootCA = "No Such Root,Stand-in Key User";
+                Assert.False(Host.Check(ChkName.CA_STORE_EXIST).rtnResut);
             }
             finally
             {
@@ -167,6 +175,79 @@ namespace IPCCheckServer.Tests
             finally
             {
                 Registry.LocalMachine.DeleteSubKeyTree(service, false);
+            }
+        }
+
+        [Fact]
+        public void InstalledChecks_FindTheirKeysInTheMachineHive()
+        {
+            string[] keys = { @"SOFTWARE\Epdriver", @"SOFTWARE\Webs\WebComps", @"SOFTWARE\Macromedia\FlashPlayerActiveX" };
+            foreach (string key in keys)
+            {
+                Registry.LocalMachine.CreateSubKey(key).Close();
+            }
+            try
+            {
+                Assert.True(Host.Check("CheckEpdriver").rtnResut);
+                Assert.True(Host.Check("CheckHKWS").rtnResut);
+                Assert.True(Host.Check("CheckFlashDrive").rtnResut);
+            }
+            finally
+            {
+                foreach (string key in keys)
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(key, false);
+                }
+            }
+        }
+
+        [Fact]
+        public void MobileCertCheck_FailsOnAnUnreadableCertificate()
+        {
+            string sign = DetectionContext.Instance.MobileCertSign;
+            DetectionContext.Instance.MobileCertSign = "not a certificate";
+            try
+            {
+                Assert.False(Host.Check(ChkName.CRYPTOX_DECRYPT).rtnResut);
+            }
+            finally
+            {
+                DetectionContext.Instance.MobileCertSign = sign;
+            }
+        }
+
+        [Fact]
+        public void TimeCheck_ComparesWithTheTimeServer()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-CN");
+            using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Parse(DetectionContext.Instance.NtpServer), 123)))
+            {
+                // Answers one request with a server time an hour behind this machine's.
+                Task.Run(() =>
+                {
+                    IPEndPoint client = null;
+                    server.Receive(ref client);
+                    byte[] answer = new byte[48];
+                    answer[0] = 0x24;
+                    ulong seconds = (ulong)(DateTime.UtcNow.AddHours(-1) - new DateTime(1900, 1, 1)).TotalSeconds;
+                    for (int i = 0; i < 4; i++)
+                    {
+                        answer[32 + i] = (byte)(seconds >> (24 - 8 * i));
+                    }
+                    server.Send(answer, answer.Length, client);
+                });
+                try
+                {
+                    CheckBizlogic.ChkMsg msg = Host.Check("CheckTimeEnvironment");
+
+                    Assert.False(msg.rtnResut);
+                    Assert.Contains("时间误差为60分钟", msg.rtnExtends["ErrorDetail"]);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
             }
         }
 

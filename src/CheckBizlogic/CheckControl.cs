@@ -24,9 +24,7 @@ namespace IPCCheckServer.CheckBizlogic
 				{
 					','
 				};
-				// Only the first two comma-separated entries are checked. When a second entry
-				// exists, its result overwrites the first, so the outcome follows the second root
-				// alone.
+				// Only the first two comma-separated entries are checked, and both must be found.
 				string[] array = rootCA.Split(separator);
 				if (IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(array[0]))
 				{
@@ -36,7 +34,7 @@ namespace IPCCheckServer.CheckBizlogic
 				{
 					rtnResut = false;
 				}
-				if (array.Length > 1)
+				if (rtnResut && array.Length > 1)
 				{
 					if (IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(array[1]))
 					{

@@ -32,6 +32,8 @@ namespace IPCCheckServer.CheckBizlogic
             {
                 sSysType = mo["SystemType"].ToString();
             }
+            moc.Dispose();
+            mos.Dispose();
 
             string path;
             if (sSysType.Equals("x64-based PC"))
@@ -54,6 +56,7 @@ namespace IPCCheckServer.CheckBizlogic
 
             var streamReader = new StreamReader(fileStream);
             var ocxVersionList = streamReader.ReadToEnd();
+            streamReader.Close();
             // The version only has to appear somewhere in the file text; a plain substring match
             // also accepts longer versions that begin with it.
             if (ocxVersionList.IndexOf(DetectionContext.Instance.OcxVersion) < 0)

@@ -19,10 +19,10 @@ namespace IPCCheckServer.CheckBizlogic
                 return cs;
             }
 
-            string keyName1 = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Epdriver";
-            string keyName2 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Epdriver";
-            string keyName3 = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Epglb";
-            string keyName4 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Epglb";
+            string keyName1 = @"SOFTWARE\WOW6432Node\Epdriver";
+            string keyName2 = @"SOFTWARE\Epdriver";
+            string keyName3 = @"SOFTWARE\WOW6432Node\Epglb";
+            string keyName4 = @"SOFTWARE\Epglb";
 
             var result1 = Registry.LocalMachine.OpenSubKey(keyName1);
             var result2 = Registry.LocalMachine.OpenSubKey(keyName2);

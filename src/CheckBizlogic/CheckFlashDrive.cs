@@ -14,7 +14,7 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Check(object obj)
         {
 
-            string keyFlashName = @"HKEY_LOCAL_MACHINE\SOFTWARE\Macromedia\FlashPlayerActiveX";
+            string keyFlashName = @"SOFTWARE\Macromedia\FlashPlayerActiveX";
             var resultFlash = Registry.LocalMachine.OpenSubKey(keyFlashName);
             if (resultFlash == null)
             {

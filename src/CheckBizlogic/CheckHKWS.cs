@@ -19,8 +19,8 @@ namespace IPCCheckServer.CheckBizlogic
                 return cs;
             }
 
-            string keyName1 = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Webs\WebComps";
-            string keyName2 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Webs\WebComps";
+            string keyName1 = @"SOFTWARE\WOW6432Node\Webs\WebComps";
+            string keyName2 = @"SOFTWARE\Webs\WebComps";
 
             var result1 = Registry.LocalMachine.OpenSubKey(keyName1);
             var result2 = Registry.LocalMachine.OpenSubKey(keyName2);

@@ -15,8 +15,10 @@ namespace IPCCheckServer.CheckBizlogic
         {
             try
             {
-                string ieStr = new WebBrowser().Version.ToString();
-                int iever = new WebBrowser().Version.Major;
+                WebBrowser browser = new WebBrowser();
+                string ieStr = browser.Version.ToString();
+                int iever = browser.Version.Major;
+                browser.Dispose();
                 if (iever < 11 && iever > 8)
                 {
                     return new ChkMsg()
@@ -28,7 +30,7 @@ namespace IPCCheckServer.CheckBizlogic
                         }
                     };
                 }
-                else if (iever < 8)
+                else if (iever < 9)
                 {
                     return new ChkMsg()
                     {

@@ -19,9 +19,11 @@ namespace IPCCheckServer.CheckBizlogic
         {
             try
             {
-                // Two separate WebBrowser controls are created just to read the version.
-                string s_ie_version = new WebBrowser().Version.ToString(); //IE当前版本
-                int i_ie_version = new WebBrowser().Version.Major; //IE当前大版本
+                // A WebBrowser control is created just to read the version.
+                WebBrowser browser = new WebBrowser();
+                string s_ie_version = browser.Version.ToString(); //IE当前版本
+                int i_ie_version = browser.Version.Major; //IE当前大版本
+                browser.Dispose();
 
                 #region MPCA双核版本配置
                 // The registry lookup runs only for major versions below 11; version 11 and above
@@ -32,6 +34,8 @@ namespace IPCCheckServer.CheckBizlogic
                     String registeryPath = @"Software\Microsoft\Internet Explorer\Document Compatibility\MPCEA";
                     var registry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registeryPath);
                     var registry1 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registeryPath);
+                    registry?.Close();
+                    registry1?.Close();
                     // The detail entry is added only when the key is absent from both the machine
                     // and the user hive; either one present yields the plain result.
                     if (registry == null && registry1 == null)

@@ -15,7 +15,7 @@ namespace IPCCheckServer.CheckBizlogic
         {
             try
             {
-                string dateStr = DateTime.Now.ToString("yyyy");
+                string dateStr = DateTime.Now.ToLongDateString();
                 if (!dateStr.Contains("年"))
                 {
                     return new ChkMsg()
@@ -28,7 +28,7 @@ namespace IPCCheckServer.CheckBizlogic
                     };
                 }
                 DateTime localTime = DateTime.Now;
-                DateTime ntpDateTime = GetNTPTime(@"210.72.145.44", 123); //国家授时中心的IP地址，
+                DateTime ntpDateTime = GetNTPTime(DetectionContext.Instance.NtpServer, 123); //授时服务器的IP地址，见配置 NtpServer
                 int minutes = Convert.ToInt32(Math.Abs((localTime - ntpDateTime).TotalMinutes));
 
                 DateTime dateMinTime = Convert.ToDateTime("1900-01-01 00:00:00");

@@ -57,6 +57,7 @@ namespace IPCCheckServer.CheckBizlogic
 
                 RegistryKey ret = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\BrowserEmulation\ClearableListData\UserFilter", true);
                 ret.SetValue("Filter", regbinary, RegistryValueKind.Binary);
+                ret.Close();
 
                 ChkMsg csOver = new ChkMsg();
                 csOver.rtnResut = true;
@@ -81,7 +82,11 @@ namespace IPCCheckServer.CheckBizlogic
             object ret = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\BrowserEmulation\ClearableListData\UserFilter");
             if (ret == null)
             {
-                Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\BrowserEmulation\ClearableListData\UserFilter");
+                Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\BrowserEmulation\ClearableListData\UserFilter").Close();
+            }
+            else
+            {
+                ((RegistryKey)ret).Close();
             }
             using (RegistryKey root = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\BrowserEmulation\ClearableListData\UserFilter"))
             {

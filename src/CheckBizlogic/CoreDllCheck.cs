@@ -32,8 +32,8 @@ namespace IPCCheckServer.CheckBizlogic
             }
             catch (Exception)
             {
-                // Pointer size shows process bitness, not OS bitness; the strings must match the
-                // "32 位" test below exactly, space included.
+                // Pointer size shows process bitness, not OS bitness; only a "64" in the string
+                // counts for the test below.
                 if (IntPtr.Size == 4)
                 {
                     OSVersion = "32 位";
@@ -56,9 +56,9 @@ namespace IPCCheckServer.CheckBizlogic
             string sysPath = Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.System));
 
             #region 判断文件夹是否存在
-            // Only an exact "32 位" selects Syswow64; any other string, including "64位" or a
-            // localized WMI value, selects system32.
-            if (OSVersion.Equals("32 位"))
+            // A 64-bit system ("64位", "64-bit") keeps the 32-bit DLLs in Syswow64; any other
+            // string selects system32.
+            if (OSVersion.Contains("64"))
             {
                 // Both branches need the same TypeLib version key to be registered before any file
                 // is read.

@@ -35,9 +35,8 @@ namespace IPCCheckServer.CheckBizlogic
 
                         foreach (var dir in dirs)
                         {
-                            // The subfolder name is appended with no separator, so the path must
-                            // match exactly how the folders are laid out.
-                            var tempPath = item + "Program Files\\TempToolExec" + dir.ToString() + "\\FileUpExec.exe";
+                            // Each subfolder of the tool folder may hold one FileUpExec.exe.
+                            var tempPath = item + "Program Files\\TempToolExec\\" + dir.Name + "\\FileUpExec.exe";
                             if (System.IO.File.Exists(tempPath))
                             {
                                 System.Diagnostics.Process exeStart;
@@ -45,7 +44,10 @@ namespace IPCCheckServer.CheckBizlogic
                                 // Tools run one at a time; each must exit before the next one
                                 // starts.
                                 if (exeStart != null)
+                                {
                                     exeStart.WaitForExit();
+                                    exeStart.Close();
+                                }
                             }
                         }
                     }

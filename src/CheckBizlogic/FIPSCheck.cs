@@ -16,9 +16,10 @@ namespace IPCCheckServer.CheckBizlogic
             if (rgk == null)
                 rgk = Registry.LocalMachine.CreateSubKey(EncodedString.EncodedStringHelper.SYSTEM_FIPSALGORITHMPOLICY);
             object obj = rgk.GetValue(EncodedString.EncodedStringHelper.Enabled);
-            // Only a stored value equal to EncodedStringHelper.no fails the check; any other value
-            // passes.
-            if (obj.ToString() == EncodedStringHelper.no)
+            rgk.Close();
+            // Only a stored value equal to EncodedStringHelper.no fails the check; any other value,
+            // or none, passes.
+            if (obj != null && obj.ToString() == EncodedStringHelper.no)
                 return new ChkMsg { rtnResut = false };
             return new ChkMsg { rtnResut = true };
         }
@@ -27,6 +28,7 @@ namespace IPCCheckServer.CheckBizlogic
             RegistryKey rgk = Registry.LocalMachine.OpenSubKey(EncodedString.EncodedStringHelper.SYSTEM_FIPSALGORITHMPOLICY, true);
             // Repair writes 0 to the same value that Check reads, through a writable key.
             rgk.SetValue(EncodedString.EncodedStringHelper.Enabled, 0);
+            rgk.Close();
             return new ChkMsg { rtnResut = true };
         }
     }

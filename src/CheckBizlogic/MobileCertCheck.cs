@@ -37,7 +37,7 @@ namespace IPCCheckServer.CheckBizlogic
             }
             catch
             {
-                return new ChkMsg() { rtnResut = true };
+                return new ChkMsg() { rtnResut = false };
             }
         }
     }

@@ -30,13 +30,14 @@ namespace IPCCheckServer.CheckBizlogic
             string path = CopyPDFFile(Application.StartupPath, @"template\证照.pdf");
 
             bool result = SignControl.Instance.SignCheck(path, strlic, DetectionContext.Instance.LicenseKey);
+            File.Delete(path);
             ChkMsg chkMsg = new ChkMsg();
             chkMsg.rtnResut = result;
             return chkMsg;
         }
         /// <summary>
         /// Returns a new GUID-named copy of the template under Temp, so concurrent checks never
-        /// share one file; Copy throws if the template is missing.
+        /// share one file; Copy throws if the template is missing. The check deletes the copy.
         /// </summary>
         private string CopyPDFFile(string dicPath, string fileName)
         {

@@ -26,7 +26,7 @@ namespace MessageObject
 
         public string CAType, CSPName, KeyType, LicenseKey, OperatorCode, PRODUCT_NAME_EN, TOOL_NAME;
         public string HasControl, HasSign, SpecialCerts, SpecialControls, SignatureName, SignatureCheckType;
-        public string OcxVersion, OcxVersionFileName, FormPrintVer, DocHandlerDllVer, RootCA;
+        public string OcxVersion, OcxVersionFileName, FormPrintVer, DocHandlerDllVer, RootCA, NtpServer;
         public string MP_ServerURL, MobileCertEnc, MobileCertSign;
         public List<string> AddressList, NoCheckDes_CN;
         public Dictionary<string, string> Controls, CheckControls, Versions;
@@ -53,6 +53,7 @@ namespace MessageObject
             FormPrintVer = Get(config, "FormPrintVer");
             DocHandlerDllVer = Get(config, "DocHandlerDllVer");
             RootCA = Get(config, "RootCA");
+            NtpServer = Get(config, "NtpServer");
             AddressList = List(Get(config, "AddressList"));
             NoCheckDes_CN = List(Get(config, "NoCheckDes_CN"));
             LogLevel = LogManager.GetRepository().LevelMap[Get(config, "LogLevel")] ?? Level.Info;

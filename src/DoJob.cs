@@ -223,14 +223,14 @@ namespace IPCCheckServer
                 {
                     logger.Debug("无印章检测是否存在签名操作");
                     // CheckAndPackMsg returns the caller's chkMsg, which is null here, when the
-                    // item is filtered out by IsCheckDes_CN. The branches below read objTemp
-                    // directly.
+                    // item is filtered out by IsCheckDes_CN.
                     var objTemp = CheckAndPackMsg(ChkName.SIGN_DETECT, null, state);
                     logger.Debug("签名操作检测完成");
-                    // There are three outcomes. If the sign detection passed and did not report
-                    // IS_TRUE, the real SIGN_DETECT_NONE check runs. If the key reports a PIN
-                    // lockout, the real check also runs. Otherwise a synthetic pass is sent.
-                    if (objTemp.rtnResut && !objTemp.rtnMsg.Equals(CheckConst.IS_TRUE))
+                    // There are three outcomes. If the sign detection was filtered out, or passed
+                    // and did not report IS_TRUE, the real SIGN_DETECT_NONE check runs. If the key
+                    // reports a PIN lockout, the real check also runs. Otherwise a synthetic pass
+                    // is sent.
+                    if (objTemp == null || objTemp.rtnResut && !objTemp.rtnMsg.Equals(CheckConst.IS_TRUE))
                     {
                         CheckAndPackMsg(ChkName.SIGN_DETECT_NONE, null, state);
                     }
@@ -791,7 +791,7 @@ namespace IPCCheckServer
                     logger.Debug("无印章检测是否存在签名操作");
                     var objTemp = CheckAndPackMsg(ChkName.SIGN_DETECT, null, state);
                     logger.Debug("签名操作检测完成");
-                    if (objTemp.rtnResut && !objTemp.rtnMsg.Equals(CheckConst.IS_TRUE))
+                    if (objTemp == null || objTemp.rtnResut && !objTemp.rtnMsg.Equals(CheckConst.IS_TRUE))
                     {
                         CheckAndPackMsg(ChkName.SIGN_DETECT_NONE, null, state);
                     }

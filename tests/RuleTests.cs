@@ -36,6 +36,27 @@ namespace IPCCheckServer.Tests
         }
 
         [Fact]
+        public void IsCheckDes_CN_SignDetectLeftOutStillRunsTheSigningCheck()
+        {
+            DetectionContext.Instance.NoCheckDes_CN.Add(ChkName.SIGN_DETECT);
+            try
+            {
+                foreach (Action<DoJob> pass in new Action<DoJob>[] { job => job.DoCheckAction_Normal("123456", CheckConst.IS_TRUE), job => job.DoCheckAction_OpBid("123456", CheckConst.IS_TRUE) })
+                {
+                    List<IpcMsg> msgs = Host.Run(pass);
+
+                    Assert.DoesNotContain(msgs, m => m.msgType == ChkName.SIGN_DETECT);
+                    Assert.Equal(CheckConst.CHECK_PASSED, msgs.Single(m => m.msgType == ChkName.SIGN_DETECT_NONE).rtnResut);
+                    Assert.Equal(ChkName.END_CHECK, msgs.Last().msgType);
+                }
+            }
+            finally
+            {
+                DetectionContext.Instance.NoCheckDes_CN.Remove(ChkName.SIGN_DETECT);
+            }
+        }
+
+        [Fact]
         public void CheckEngine_ReportsAnUnknownClassAsAFailedCheck()
         {
             Assert.False(Host.Check("NoSuchCheck").rtnResut);

@@ -21,8 +21,16 @@ namespace IPCCheckServer.Helpers
             string keytype = MessageObject.DetectionContext.Instance.KeyType;
             string csp = MessageObject.DetectionContext.Instance.CSPName;          
             // KeyType must parse as an integer or Convert throws. Only a return value of 1 counts
-            // as a PIN match.
-            int result = axDocEdit.CheckUserPin(Convert.ToInt32(keytype), pin, csp);
+            // as a PIN match. The form, and the control on it, are disposed either way.
+            int result;
+            try
+            {
+                result = axDocEdit.CheckUserPin(Convert.ToInt32(keytype), pin, csp);
+            }
+            finally
+            {
+                frm.Dispose();
+            }
             if (result == 1)
             {
                 return true;

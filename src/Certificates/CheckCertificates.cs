@@ -25,7 +25,7 @@ namespace IPCCheckServer.Certificates
             {
                 MessageObject.Ini ini = new MessageObject.Ini();
                 // The stored mobile certificates are blanked first, so a run that fails before
-                // line 53 leaves them empty rather than holding the last scan's values.
+                // they are written again leaves them empty rather than holding the last scan's values.
                 ini.SetValue("MP_CESAP", "MobileCertEnc", "");
                 ini.SetValue("MP_CESAP", "MobileCertSign", "");
 

@@ -164,8 +164,7 @@ namespace IPCCheckServer
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetCertVersion()
         {
-            string dd = "";
-            return dd;
+            return "";
         }
 
         /// <summary>

@@ -141,12 +141,8 @@ namespace IPCCheckServer.Bizlogic
                     checkJobCache.Add(AssemblyQualifiedName, check);
                 }
 
-                DateTime start = DateTime.Now;
-
                 // Repair is on CheckBase, not ICheck, hence the cast.
                 chg = (check as CheckBase).Repair(param);
-
-                TimeSpan s = DateTime.Now - start;
             }
             catch (Exception e)
             {

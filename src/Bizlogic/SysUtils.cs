@@ -505,7 +505,7 @@ namespace IPCCheckServer.Bizlogic
         {
             Boolean registered = false;
                 // Checks for the class id under HKCR\Licenses, not under CLSID.
-                string cls_key = string.Format(@"Licenses\{0}", (object)clsid);
+                string cls_key = string.Format(@"Licenses\{0}", clsid);
             RegistryKey myKey = Registry.ClassesRoot.OpenSubKey(cls_key);
             if (myKey != null)
                 registered = true;

@@ -16,7 +16,6 @@ namespace IPCCheckServer.CheckBizlogic
             try
             {
                 WebBrowser browser = new WebBrowser();
-                string ieStr = browser.Version.ToString();
                 int iever = browser.Version.Major;
                 browser.Dispose();
                 if (iever < 11 && iever > 8)

@@ -21,7 +21,6 @@ namespace IPCCheckServer.CheckBizlogic
             {
                 // A WebBrowser control is created just to read the version.
                 WebBrowser browser = new WebBrowser();
-                string s_ie_version = browser.Version.ToString(); //IE当前版本
                 int i_ie_version = browser.Version.Major; //IE当前大版本
                 browser.Dispose();
 

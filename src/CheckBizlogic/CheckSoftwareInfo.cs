@@ -97,7 +97,7 @@ namespace IPCCheckServer.CheckBizlogic
 		{
 			// Throws if "AlvorioCaDotNet" is absent from Versions, and new Version throws on a
 			// malformed string.
-			string text = DetectionContext.Instance.Versions["AlvorioCaDotNet"].ToString();
+			string text = DetectionContext.Instance.Versions["AlvorioCaDotNet"];
 			string fileVersion = SysUtils.GetFileVersion(System.Windows.Forms.Application.StartupPath + "\\AlvorioCaDotNet.dll");
 			if (string.IsNullOrEmpty(fileVersion) || new Version(fileVersion) < new Version(text))
 			{
@@ -122,7 +122,7 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			string text = DetectionContext.Instance.Versions["AlvorioCA"].ToString();
+			string text = DetectionContext.Instance.Versions["AlvorioCA"];
 			string fileVersion = SysUtils.GetFileVersion(System.Windows.Forms.Application.StartupPath + "\\AlvorioCA.dll");
 			if (string.IsNullOrEmpty(fileVersion) || new Version(fileVersion) < new Version(text))
 			{

@@ -47,7 +47,7 @@ namespace IPCCheckServer.CheckBizlogic
                 }
 
                 regbinary = header;
-                regbinary = Combine(regbinary, BitConverter.GetBytes((int)dmlng));
+                regbinary = Combine(regbinary, BitConverter.GetBytes(dmlng));
                 regbinary = Combine(regbinary, checksum);
                 //结束头
                 regbinary = Combine(regbinary, delim_a);
@@ -79,14 +79,14 @@ namespace IPCCheckServer.CheckBizlogic
         private string[] GetDomains()
         {
             string[] arr = new string[0];
-            object ret = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\BrowserEmulation\ClearableListData\UserFilter");
+            RegistryKey ret = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\BrowserEmulation\ClearableListData\UserFilter");
             if (ret == null)
             {
                 Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\BrowserEmulation\ClearableListData\UserFilter").Close();
             }
             else
             {
-                ((RegistryKey)ret).Close();
+                ret.Close();
             }
             using (RegistryKey root = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\BrowserEmulation\ClearableListData\UserFilter"))
             {

@@ -12,7 +12,7 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Check(object obj)
         {
 
-            if (!DetectionContext.Instance.HasControl.Equals("1"))
+            if (!DetectionContext.Instance.HasControl.Equals(CheckConst.IS_TRUE))
             {
                 ChkMsg cs = new ChkMsg();
                 cs.rtnResut = true;

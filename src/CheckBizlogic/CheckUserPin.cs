@@ -23,7 +23,7 @@ namespace IPCCheckServer.CheckBizlogic
 		{
 			// The parameter must be a Dictionary<string, string> holding a ".UserPin" entry;
 			// otherwise the cast or the lookup throws.
-			string text = ((Dictionary<string, string>)obj)[".UserPin"];
+			string text = ((Dictionary<string, string>)obj)[CheckItems.INPUTUSERPIN];
 			EPointCA.CAInit(int.Parse(DetectionContext.Instance.CAType));
 			int num = EPointCA.Ep_CheckUserPin(text);
 			if (num == 1)

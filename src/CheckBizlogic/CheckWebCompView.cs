@@ -22,7 +22,7 @@ namespace IPCCheckServer.CheckBizlogic
         {
             try
             {
-                if (!DetectionContext.Instance.HasControl.Equals("1"))
+                if (!DetectionContext.Instance.HasControl.Equals(CheckConst.IS_TRUE))
                 {
                     ChkMsg cs = new ChkMsg();
                     cs.rtnResut = true;

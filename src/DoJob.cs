@@ -223,17 +223,17 @@ namespace IPCCheckServer
                     logger.Debug("无印章检测是否存在签名操作");
                     // CheckAndPackMsg returns the caller's chkMsg, which is null here, when the
                     // item is filtered out by IsCheckDes_CN.
-                    var objTemp = CheckAndPackMsg(ChkName.SIGN_DETECT, null, state);
+                    var signDetect = CheckAndPackMsg(ChkName.SIGN_DETECT, null, state);
                     logger.Debug("签名操作检测完成");
                     // There are three outcomes. If the sign detection was filtered out, or passed
                     // and did not report IS_TRUE, the real SIGN_DETECT_NONE check runs. If the key
                     // reports a PIN lockout, the real check also runs. Otherwise a synthetic pass
                     // is sent.
-                    if (objTemp == null || objTemp.rtnResut && !objTemp.rtnMsg.Equals(CheckConst.IS_TRUE))
+                    if (signDetect == null || signDetect.rtnResut && !signDetect.rtnMsg.Equals(CheckConst.IS_TRUE))
                     {
                         CheckAndPackMsg(ChkName.SIGN_DETECT_NONE, null, state);
                     }
-                    else if (objTemp.rtnMsg.Contains("be locked after too many consecutive attempts"))
+                    else if (signDetect.rtnMsg.Contains("be locked after too many consecutive attempts"))
                     {
                         //口令已锁定则不检测是否存在签名操作
                         CheckAndPackMsg(ChkName.SIGN_DETECT_NONE, null, state);
@@ -381,15 +381,15 @@ namespace IPCCheckServer
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CheckExistCA()
         {
-            string ss = "";
+            string deviceNum = "";
             try
             {
                 // This loop polls every 500 ms with no limit until the key returns a non-empty
                 // device number. The method does not return while no key answers.
                 do
                 {
-                    ss = GetDeviceNum();
-                    if (ss != null && ss != "")
+                    deviceNum = GetDeviceNum();
+                    if (deviceNum != null && deviceNum != "")
                     {
                         break;
                     }
@@ -416,7 +416,7 @@ namespace IPCCheckServer
                     msgHead = DetectionContext.Instance.OperatorCode,
                     msgType = ChkName.USER_CA_DEVICENUM,
                     rtnResut = CheckConst.CHECK_PASSED,
-                    rtnMsg = ss
+                    rtnMsg = deviceNum
                 }));
             }
             catch (Exception ex)
@@ -788,13 +788,13 @@ namespace IPCCheckServer
                 if (!DetectionContext.Instance.HasSign.Equals(CheckConst.IS_TRUE))//无印章则检测是否存在签名操作
                 {
                     logger.Debug("无印章检测是否存在签名操作");
-                    var objTemp = CheckAndPackMsg(ChkName.SIGN_DETECT, null, state);
+                    var signDetect = CheckAndPackMsg(ChkName.SIGN_DETECT, null, state);
                     logger.Debug("签名操作检测完成");
-                    if (objTemp == null || objTemp.rtnResut && !objTemp.rtnMsg.Equals(CheckConst.IS_TRUE))
+                    if (signDetect == null || signDetect.rtnResut && !signDetect.rtnMsg.Equals(CheckConst.IS_TRUE))
                     {
                         CheckAndPackMsg(ChkName.SIGN_DETECT_NONE, null, state);
                     }
-                    else if (objTemp.rtnMsg.Contains("be locked after too many consecutive attempts"))
+                    else if (signDetect.rtnMsg.Contains("be locked after too many consecutive attempts"))
                     {
                         //口令已锁定则不检测是否存在签名操作
                         CheckAndPackMsg(ChkName.SIGN_DETECT_NONE, null, state);

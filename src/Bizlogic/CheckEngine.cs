@@ -91,20 +91,20 @@ namespace IPCCheckServer.Bizlogic
             // Built from the shown namespace prefix; Type.GetType with no assembly name finds only
             // types in this assembly or mscorlib, otherwise it returns null and CreateInstance
             // throws, landing in the catch.
-            string AssemblyQualifiedName = "IPCCheckServer.CheckBizlogic." + className;
+            string typeName = "IPCCheckServer.CheckBizlogic." + className;
             try
             {
                 ICheck check = null;
-                if (checkJobCache.ContainsKey(AssemblyQualifiedName))
+                if (checkJobCache.ContainsKey(typeName))
                 {
-                    check = checkJobCache[AssemblyQualifiedName];
+                    check = checkJobCache[typeName];
                 }
                 else
                 {
                     // A type that is not a CheckBase becomes null through "as", gets cached as
                     // null, and every later call fails at Check.
-                    check = System.Activator.CreateInstance(Type.GetType(AssemblyQualifiedName)) as CheckBase;
-                    checkJobCache.Add(AssemblyQualifiedName, check);
+                    check = System.Activator.CreateInstance(Type.GetType(typeName)) as CheckBase;
+                    checkJobCache.Add(typeName, check);
                 }
                 chg = check.Check(state);
             }
@@ -127,18 +127,18 @@ namespace IPCCheckServer.Bizlogic
         public ChkMsg AutoRepair(ILog logger,string className,object param = null)
         {
             ChkMsg chg = new ChkMsg();
-            string AssemblyQualifiedName = "IPCCheckServer.CheckBizlogic." + className;
+            string typeName = "IPCCheckServer.CheckBizlogic." + className;
             try
             {
                 ICheck check = null;
-                if (checkJobCache.ContainsKey(AssemblyQualifiedName))
+                if (checkJobCache.ContainsKey(typeName))
                 {
-                    check = checkJobCache[AssemblyQualifiedName];
+                    check = checkJobCache[typeName];
                 }
                 else
                 {
-                    check = System.Activator.CreateInstance(Type.GetType(AssemblyQualifiedName)) as CheckBase;
-                    checkJobCache.Add(AssemblyQualifiedName, check);
+                    check = System.Activator.CreateInstance(Type.GetType(typeName)) as CheckBase;
+                    checkJobCache.Add(typeName, check);
                 }
 
                 // Repair is on CheckBase, not ICheck, hence the cast.

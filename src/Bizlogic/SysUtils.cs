@@ -370,9 +370,9 @@ namespace IPCCheckServer.Bizlogic
             String strMac = string.Empty;
             try
             {
-                ManagementClass cimobject1 = new ManagementClass("Win32_NetworkAdapterConfiguration");
-                ManagementObjectCollection moc2 = cimobject1.GetInstances();
-                foreach (ManagementObject mo in moc2)
+                ManagementClass adapterConfig = new ManagementClass("Win32_NetworkAdapterConfiguration");
+                ManagementObjectCollection moc = adapterConfig.GetInstances();
+                foreach (ManagementObject mo in moc)
                 {
                     if ((bool)mo["IPEnabled"] == true)
                     {

@@ -41,9 +41,9 @@ namespace IPCCheckServer.Controls
         /// <returns></returns>
         private bool Check(string ProgID)
         {
-            Guid Guid = new Guid();
-            MessageObject.Bizlogic.RegHelper.CLSIDFromProgID(ProgID, out Guid);
-            if (Guid.ToString("B") != "{00000000-0000-0000-0000-000000000000}") //如果找到的注册项不存在,那么就是返回"{00000000-0000-0000-0000-000000000000}",所以要取反
+            Guid clsid = new Guid();
+            MessageObject.Bizlogic.RegHelper.CLSIDFromProgID(ProgID, out clsid);
+            if (clsid.ToString("B") != "{00000000-0000-0000-0000-000000000000}") //如果找到的注册项不存在,那么就是返回"{00000000-0000-0000-0000-000000000000}",所以要取反
                 return true;
             else
                 return false;
@@ -54,10 +54,10 @@ namespace IPCCheckServer.Controls
         /// </summary>
         private string GetVersion(string ProgID)
         {
-            Guid Guid = new Guid();
-            MessageObject.Bizlogic.RegHelper.CLSIDFromProgID(ProgID, out Guid);
-            if (Guid.ToString("B") != "{00000000-0000-0000-0000-000000000000}")
-                return MessageObject.Bizlogic.RegHelper.GetVersion(Guid.ToString());
+            Guid clsid = new Guid();
+            MessageObject.Bizlogic.RegHelper.CLSIDFromProgID(ProgID, out clsid);
+            if (clsid.ToString("B") != "{00000000-0000-0000-0000-000000000000}")
+                return MessageObject.Bizlogic.RegHelper.GetVersion(clsid.ToString());
             else
                 return "";
         }

@@ -60,11 +60,11 @@ namespace IPCCheckServer.CheckBizlogic
 					{
 						string certEncrypt = EPointCA.GetCertEncrypt();
 						string certConext = EPointCA.GetCertConext();
-						byte[] bytes = System.Text.Encoding.UTF8.GetBytes(certEncrypt);
-						System.Security.Cryptography.X509Certificates.X509Certificate2 x509Certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(bytes);
-						byte[] bytes2 = System.Text.Encoding.UTF8.GetBytes(certConext);
-						System.Security.Cryptography.X509Certificates.X509Certificate2 x509Certificate2 = new System.Security.Cryptography.X509Certificates.X509Certificate2(bytes2);
-						if (x509Certificate.Subject.CompareTo(x509Certificate2.Subject) != 0)
+						byte[] encBytes = System.Text.Encoding.UTF8.GetBytes(certEncrypt);
+						System.Security.Cryptography.X509Certificates.X509Certificate2 encCert = new System.Security.Cryptography.X509Certificates.X509Certificate2(encBytes);
+						byte[] signBytes = System.Text.Encoding.UTF8.GetBytes(certConext);
+						System.Security.Cryptography.X509Certificates.X509Certificate2 signCert = new System.Security.Cryptography.X509Certificates.X509Certificate2(signBytes);
+						if (encCert.Subject.CompareTo(signCert.Subject) != 0)
 						{
 							return new ChkMsg
 							{
@@ -152,12 +152,12 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			string text = "签名验签成功";
-			string text2 = EPointCA.EpSignData(text, 0);
+			string data = "签名验签成功";
+			string signature = EPointCA.EpSignData(data, 0);
 			// An empty signature means signing failed; verification is then skipped.
-			if (text2 != string.Empty)
+			if (signature != string.Empty)
 			{
-				if (EPointCA.EpDataVerify(text, EPointCA.GetCertConext(), text2, 0, string.Empty, 0, 0) == "签名验证成功")
+				if (EPointCA.EpDataVerify(data, EPointCA.GetCertConext(), signature, 0, string.Empty, 0, 0) == "签名验证成功")
 				{
 					return new ChkMsg
 					{
@@ -203,8 +203,8 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			string text = EPointCA.GetEncryptSK(this.EncryptData, string.Empty);
-			string decryptSK = EPointCA.GetDecryptSK(text);
+			string encrypted = EPointCA.GetEncryptSK(this.EncryptData, string.Empty);
+			string decryptSK = EPointCA.GetDecryptSK(encrypted);
 			// The CA session is closed before the result is judged, so this check ends the device
 			// session on both outcomes.
 			EPointCA.EpCAClose();

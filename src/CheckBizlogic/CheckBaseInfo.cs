@@ -24,9 +24,9 @@ namespace IPCCheckServer.CheckBizlogic
 			{
 				TrustSiteHelper.deleteTrustSite(hostUrl);
 			}
-			foreach (string hostUrl2 in DetectionContext.Instance.AddressList)
+			foreach (string hostUrl in DetectionContext.Instance.AddressList)
 			{
-				TrustSiteHelper.addTrustSite(hostUrl2);
+				TrustSiteHelper.addTrustSite(hostUrl);
 			}
 			// This check passes whether or not IE is running. An open IE only adds an "errcode"
 			// note to the result.
@@ -67,11 +67,11 @@ namespace IPCCheckServer.CheckBizlogic
 				if (!string.IsNullOrEmpty(certValidDate))
 				{
 					DateTime now = DateTime.Now;
-					DateTime dateTime = Convert.ToDateTime(certValidDate);
+					DateTime validDate = Convert.ToDateTime(certValidDate);
 					// Takes the later of the two NotBefore values. For example, signing 2020-01-01
 					// and encryption 2020-03-01 give 2020-03-01.
-					DateTime dateTime2 = (DateTime.Compare(this.GetStartTime(EPointCA.GetCertConext()), this.GetStartTime(EPointCA.GetCertEncrypt())) > 0) ? this.GetStartTime(EPointCA.GetCertConext()) : this.GetStartTime(EPointCA.GetCertEncrypt());
-					if (DateTime.Compare(now, dateTime) > 0 || DateTime.Compare(dateTime2, now) > 0)
+					DateTime startTime = (DateTime.Compare(this.GetStartTime(EPointCA.GetCertConext()), this.GetStartTime(EPointCA.GetCertEncrypt())) > 0) ? this.GetStartTime(EPointCA.GetCertConext()) : this.GetStartTime(EPointCA.GetCertEncrypt());
+					if (DateTime.Compare(now, validDate) > 0 || DateTime.Compare(startTime, now) > 0)
 					{
 						return new ChkMsg
 						{
@@ -80,7 +80,7 @@ namespace IPCCheckServer.CheckBizlogic
 							{
 								{
 									"errcode",
-									"证书不在有效期内,证书开始时间为：" + dateTime2.ToString() + ",证书有效期为:" + dateTime.ToString() + ",当前系统时间为:"
+									"证书不在有效期内,证书开始时间为：" + startTime.ToString() + ",证书有效期为:" + validDate.ToString() + ",当前系统时间为:"
 								}
 							}
 						};

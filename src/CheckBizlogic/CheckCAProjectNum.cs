@@ -12,7 +12,7 @@ namespace IPCCheckServer.CheckBizlogic
         {
             string cAType = DetectionContext.Instance.CAType;
             CABase cAInstance = EPointCA.GetCAInstance(Convert.ToInt32(cAType));
-            string str2 = cAInstance.CheckCert();
+            string certState = cAInstance.CheckCert();
             if (cAInstance.Repair4D2(2) == 1)
             {
                 return new ChkMsg { 
@@ -22,7 +22,7 @@ namespace IPCCheckServer.CheckBizlogic
                      } }
                 };
             }
-            if (str2.Equals("1"))
+            if (certState.Equals("1"))
             {
                 return new ChkMsg { 
                     rtnResut = false,
@@ -31,11 +31,11 @@ namespace IPCCheckServer.CheckBizlogic
                      } }
                 };
             }
-            if (str2.Equals("-17"))
+            if (certState.Equals("-17"))
             {
                 return new ChkMsg { rtnResut = true };
             }
-            if (str2.Equals("-419"))
+            if (certState.Equals("-419"))
             {
                 return new ChkMsg { rtnResut = true };
             }

@@ -32,9 +32,9 @@ namespace IPCCheckServer.CheckBizlogic
                 }
             }
 
-            var chkMsg1 = new ChkMsg();
-            chkMsg1.rtnResut = bReturn;
-            return chkMsg1;
+            var chkMsg = new ChkMsg();
+            chkMsg.rtnResut = bReturn;
+            return chkMsg;
         }
     }
 }

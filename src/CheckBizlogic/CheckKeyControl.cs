@@ -19,9 +19,9 @@ namespace IPCCheckServer.CheckBizlogic
             // The version is read but has no effect on the result.
             string ver = IPCCheckServer.Controls.CheckControl.Instance.GetKeyObjVersion();
 
-            var chkMsg1 = new ChkMsg();
-            chkMsg1.rtnResut = bReturn;
-            return chkMsg1;
+            var chkMsg = new ChkMsg();
+            chkMsg.rtnResut = bReturn;
+            return chkMsg;
         }
     }
 }

@@ -24,23 +24,23 @@ namespace IPCCheckServer.CheckBizlogic
 
             string roots = DetectionContext.Instance.RootCA;
             // Only the first two comma-separated root names are checked; any more are ignored.
-            string[] HasInclude = roots.Split(',');
-            if (!IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(HasInclude[0]))
+            string[] rootNames = roots.Split(',');
+            if (!IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(rootNames[0]))
             {
                 return new ChkMsg()
                 {
                     rtnResut = false,
-                    rtnExtends = new Dictionary<string, string>() { { "崩溃原因", HasInclude[0] + "," } }
+                    rtnExtends = new Dictionary<string, string>() { { "崩溃原因", rootNames[0] + "," } }
                 };
             }
-            if (HasInclude.Length > 1)
+            if (rootNames.Length > 1)
             {
-                if (!IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(HasInclude[1]))
+                if (!IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(rootNames[1]))
                 {
                     return new ChkMsg()
                     {
                         rtnResut = false,
-                        rtnExtends = new Dictionary<string, string>() { { "崩溃原因", HasInclude[1] + "," } }
+                        rtnExtends = new Dictionary<string, string>() { { "崩溃原因", rootNames[1] + "," } }
                     };
                 }
             }

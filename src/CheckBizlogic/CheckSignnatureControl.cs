@@ -20,11 +20,11 @@ namespace IPCCheckServer.CheckBizlogic
             }
             string ver = IPCCheckServer.Controls.CheckControl.Instance.GetSignatureVersion();
 
-            var chkMsg1 = new ChkMsg();
-            chkMsg1.rtnResut = bReturn;
+            var chkMsg = new ChkMsg();
+            chkMsg.rtnResut = bReturn;
             // The version is attached even when the check passes.
-            chkMsg1.rtnExtends = new Dictionary<string, string>() { { "崩溃原因", "当前核心组件的版本为" + ver } };
-            return chkMsg1;
+            chkMsg.rtnExtends = new Dictionary<string, string>() { { "崩溃原因", "当前核心组件的版本为" + ver } };
+            return chkMsg;
         }
     }
 }

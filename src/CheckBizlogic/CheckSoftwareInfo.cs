@@ -97,9 +97,9 @@ namespace IPCCheckServer.CheckBizlogic
 		{
 			// Throws if "AlvorioCaDotNet" is absent from Versions, and new Version throws on a
 			// malformed string.
-			string text = DetectionContext.Instance.Versions["AlvorioCaDotNet"];
+			string minVersion = DetectionContext.Instance.Versions["AlvorioCaDotNet"];
 			string fileVersion = SysUtils.GetFileVersion(System.Windows.Forms.Application.StartupPath + "\\AlvorioCaDotNet.dll");
-			if (string.IsNullOrEmpty(fileVersion) || new Version(fileVersion) < new Version(text))
+			if (string.IsNullOrEmpty(fileVersion) || new Version(fileVersion) < new Version(minVersion))
 			{
 				return new ChkMsg
 				{
@@ -122,9 +122,9 @@ namespace IPCCheckServer.CheckBizlogic
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override ChkMsg Check(object param)
 		{
-			string text = DetectionContext.Instance.Versions["AlvorioCA"];
+			string minVersion = DetectionContext.Instance.Versions["AlvorioCA"];
 			string fileVersion = SysUtils.GetFileVersion(System.Windows.Forms.Application.StartupPath + "\\AlvorioCA.dll");
-			if (string.IsNullOrEmpty(fileVersion) || new Version(fileVersion) < new Version(text))
+			if (string.IsNullOrEmpty(fileVersion) || new Version(fileVersion) < new Version(minVersion))
 			{
 				return new ChkMsg
 				{

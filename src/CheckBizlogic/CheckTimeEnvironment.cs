@@ -81,10 +81,10 @@ namespace IPCCheckServer.CheckBizlogic
             {
                 fractpart = 256 * fractpart + ntpServerResposneBytes[32 + i];
             }
-            ulong ticksfrommillisconds = intpart * 1000 + (fractpart * 1000) / 0x100000000L;
-            TimeSpan ts = TimeSpan.FromMilliseconds(ticksfrommillisconds);
-            TimeSpan offce = TimeSpan.FromTicks(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Ticks);
-            DateTime dt = new DateTime(1900, 1, 1) + ts + offce; 
+            ulong milliseconds = intpart * 1000 + (fractpart * 1000) / 0x100000000L;
+            TimeSpan ts = TimeSpan.FromMilliseconds(milliseconds);
+            TimeSpan offset = TimeSpan.FromTicks(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Ticks);
+            DateTime dt = new DateTime(1900, 1, 1) + ts + offset; 
             return dt;
         }
     }

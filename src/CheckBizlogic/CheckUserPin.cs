@@ -23,24 +23,24 @@ namespace IPCCheckServer.CheckBizlogic
 		{
 			// The parameter must be a Dictionary<string, string> holding a ".UserPin" entry;
 			// otherwise the cast or the lookup throws.
-			string text = ((Dictionary<string, string>)obj)[CheckItems.INPUTUSERPIN];
+			string pin = ((Dictionary<string, string>)obj)[CheckItems.INPUTUSERPIN];
 			EPointCA.CAInit(int.Parse(DetectionContext.Instance.CAType));
-			int num = EPointCA.Ep_CheckUserPin(text);
-			if (num == 1)
+			int code = EPointCA.Ep_CheckUserPin(pin);
+			if (code == 1)
 			{
 				return new ChkMsg
 				{
 					rtnResut = true
 				};
 			}
-			if (num == 0)
+			if (code == 0)
 			{
 				return new ChkMsg
 				{
 					rtnResut = false
 				};
 			}
-			if (num == 2)
+			if (code == 2)
 			{
 				return new ChkMsg
 				{
@@ -50,7 +50,7 @@ namespace IPCCheckServer.CheckBizlogic
 			}
 			// A return code other than 0, 1 or 2 is raised as an exception, with the code in the
 			// message.
-			throw new Exception("用户验证码失败！错误码=" + num);
+			throw new Exception("用户验证码失败！错误码=" + code);
 		}
 	}
 }

@@ -28,15 +28,15 @@ namespace IPCCheckServer.CheckBizlogic
                     cs.rtnResut = true;
                     return cs;
                 }
-                string[] yz = GetDomains();
-                List<string> list = new List<string>(yz);
+                string[] domains = GetDomains();
+                List<string> list = new List<string>(domains);
                 //遍历当前兼容性视图信息,加入当前检测需要的值
                 foreach (string url in DetectionContext.Instance.AddressList)
                 {
-                    string yl = url.Replace("http://", "");
-                    if (!list.Contains(yl))
+                    string domain = url.Replace("http://", "");
+                    if (!list.Contains(domain))
                     {
-                        list.Add(yl);
+                        list.Add(domain);
                     }
                 }
                 int dmlng = list.Count;

@@ -15,7 +15,7 @@ namespace IPCCheckServer.CheckBizlogic
 
         public override ChkMsg Check(object param)
         {
-            string OSVersion = string.Empty;
+            string osArchitecture = string.Empty;
             try
             {
                 ConnectionOptions oConn = new ConnectionOptions();
@@ -27,7 +27,7 @@ namespace IPCCheckServer.CheckBizlogic
                 ManagementObjectCollection managementObjectCollection = searcher.Get();
                 foreach (ManagementObject obj in managementObjectCollection)
                 {
-                    OSVersion = obj["OSArchitecture"].ToString();
+                    osArchitecture = obj["OSArchitecture"].ToString();
                 }
             }
             catch (Exception)
@@ -36,11 +36,11 @@ namespace IPCCheckServer.CheckBizlogic
                 // counts for the test below.
                 if (IntPtr.Size == 4)
                 {
-                    OSVersion = "32 位";
+                    osArchitecture = "32 位";
                 }
                 else if (IntPtr.Size == 8)
                 {
-                    OSVersion = "64位";
+                    osArchitecture = "64位";
                 }
                 else
                 {
@@ -58,7 +58,7 @@ namespace IPCCheckServer.CheckBizlogic
             #region 判断文件夹是否存在
             // A 64-bit system ("64位", "64-bit") keeps the 32-bit DLLs in Syswow64; any other
             // string selects system32.
-            if (OSVersion.Contains("64"))
+            if (osArchitecture.Contains("64"))
             {
                 // Both branches need the same TypeLib version key to be registered before any file
                 // is read.

@@ -24,15 +24,15 @@ namespace IPCCheckServer.CheckBizlogic
         {
            string filePath= DetectionContext.Instance.MobileCertEnc;
            
-            string b64succinct = "";
+            string certText = "";
             if (File.Exists(filePath))
             {
                 StreamReader sr = new StreamReader(filePath, Encoding.UTF8);
-                b64succinct = sr.ReadToEnd();
+                certText = sr.ReadToEnd();
                 sr.Close();
                 // The file text is turned back into bytes with the system default encoding, not
                 // UTF-8, before the certificate is built from them.
-                byte[] b64byte = System.Text.Encoding.Default.GetBytes(b64succinct);
+                byte[] b64byte = System.Text.Encoding.Default.GetBytes(certText);
                 X509Certificate2 oCert = new X509Certificate2(b64byte);
                 DateTime dt = DateTime.Now;
                 // Both bounds are exclusive, so a time exactly equal to NotBefore or NotAfter

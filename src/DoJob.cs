@@ -487,8 +487,8 @@ namespace IPCCheckServer
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void PreRepair()
         {
-            string ss = DetectionContext.Instance.CAType;
-            CABase objBase = EPointCA.GetCAInstance(Convert.ToInt32(ss));
+            string caType = DetectionContext.Instance.CAType;
+            CABase objBase = EPointCA.GetCAInstance(Convert.ToInt32(caType));
             // The returned code is only logged; this method does not act on it.
             int repaireErrorCode = objBase.Repair4D2(1);
             logger.Info("PreRepair4D2Key Signet Code is = " + repaireErrorCode.ToString());

@@ -25,8 +25,8 @@ namespace IPCCheckServer.CheckBizlogic
 					','
 				};
 				// Only the first two comma-separated entries are checked, and both must be found.
-				string[] array = rootCA.Split(separator);
-				if (IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(array[0]))
+				string[] rootNames = rootCA.Split(separator);
+				if (IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(rootNames[0]))
 				{
 					rtnResut = true;
 				}
@@ -34,9 +34,9 @@ namespace IPCCheckServer.CheckBizlogic
 				{
 					rtnResut = false;
 				}
-				if (rtnResut && array.Length > 1)
+				if (rtnResut && rootNames.Length > 1)
 				{
-					if (IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(array[1]))
+					if (IPCCheckServer.Controls.CheckControl.Instance.CheckRoot(rootNames[1]))
 					{
 						rtnResut = true;
 					}

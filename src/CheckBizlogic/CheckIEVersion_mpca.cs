@@ -31,13 +31,13 @@ namespace IPCCheckServer.CheckBizlogic
                 {
                     //检测注册表项是否存在
                     String registeryPath = @"Software\Microsoft\Internet Explorer\Document Compatibility\MPCEA";
-                    var registry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registeryPath);
-                    var registry1 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registeryPath);
-                    registry?.Close();
-                    registry1?.Close();
+                    var machineKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registeryPath);
+                    var userKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registeryPath);
+                    machineKey?.Close();
+                    userKey?.Close();
                     // The detail entry is added only when the key is absent from both the machine
                     // and the user hive; either one present yields the plain result.
-                    if (registry == null && registry1 == null)
+                    if (machineKey == null && userKey == null)
                     {
                         ChkMsg chkerr = new ChkMsg();
                         chkerr.rtnResut = true;

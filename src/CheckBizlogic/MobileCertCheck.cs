@@ -15,17 +15,17 @@ namespace IPCCheckServer.CheckBizlogic
             {
                 string mobileCertEnc = DetectionContext.Instance.MobileCertEnc;
                 string mobileCertSign = "";
-                string commonName = "";
+                string issuer = "";
 
                 if (DetectionContext.Instance.MobileCertSign != "")
                 {
                     mobileCertSign = DetectionContext.Instance.MobileCertSign;
                     byte[] b = System.Text.Encoding.Default.GetBytes(mobileCertSign);
                     X509Certificate2 c = new X509Certificate2(b);
-                    commonName = c.Issuer;
+                    issuer = c.Issuer;
                 }
 
-                if (commonName != "")//验证手机证书
+                if (issuer != "")//验证手机证书
                 {
                     return new ChkMsg() { rtnResut = true };
                 }

@@ -15,7 +15,7 @@ namespace IPCCheckServer.CheckBizlogic
     {
         private static string[] Registered()
         {
-            return DetectionContext.Instance.Controls["不允许安装的插件"].Split(',').Select(p => p.Trim()).Where(p => p != "").Where(p =>
+            return DetectionContext.CommaList(DetectionContext.Instance.Controls["不允许安装的插件"]).Where(p =>
             {
                 Guid clsid;
                 RegHelper.CLSIDFromProgID(p, out clsid);
@@ -44,8 +44,8 @@ namespace IPCCheckServer.CheckBizlogic
     {
         public override ChkMsg Check(object param)
         {
-            string[] found = DetectionContext.Instance.Controls["不允许安装的引擎"].Split(',').Select(f => f.Trim())
-                .Where(f => f != "" && File.Exists(Path.Combine(Environment.SystemDirectory, f))).ToArray();
+            string[] found = DetectionContext.CommaList(DetectionContext.Instance.Controls["不允许安装的引擎"])
+                .Where(f => File.Exists(Path.Combine(Environment.SystemDirectory, f))).ToArray();
             return new ChkMsg { rtnResut = found.Length == 0, rtnMsg = string.Join(",", found) };
         }
     }

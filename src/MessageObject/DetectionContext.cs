@@ -54,8 +54,8 @@ namespace MessageObject
             DocHandlerDllVer = Get(config, "DocHandlerDllVer");
             RootCA = Get(config, "RootCA");
             NtpServer = Get(config, "NtpServer");
-            AddressList = List(Get(config, "AddressList"));
-            NoCheckDes_CN = List(Get(config, "NoCheckDes_CN"));
+            AddressList = CommaList(Get(config, "AddressList"));
+            NoCheckDes_CN = CommaList(Get(config, "NoCheckDes_CN"));
             LogLevel = LogManager.GetRepository().LevelMap[Get(config, "LogLevel")] ?? Level.Info;
             Dictionary<string, string> mobile = ini.GetSection("MP_CESAP");
             MP_ServerURL = Get(mobile, "MP_ServerURL");
@@ -72,7 +72,8 @@ namespace MessageObject
             return section.TryGetValue(key, out value) ? value : "";
         }
 
-        private static List<string> List(string commaList)
+        /// <summary>The trimmed, non-empty entries of a comma-separated setting.</summary>
+        public static List<string> CommaList(string commaList)
         {
             return commaList.Split(',').Select(s => s.Trim()).Where(s => s != "").ToList();
         }
